@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public static class GamePath
+{
+    public static string LOCAL_ROOT_PATH = Application.persistentDataPath;
+}
