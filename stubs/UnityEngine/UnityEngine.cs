@@ -261,7 +261,7 @@ namespace UnityEngine
         {
             get
             {
-                string path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "unity3d", "DefaultCompany", "Launcher");
+                string path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create), "unity3d", "DefaultCompany", "Launcher");
                 Directory.CreateDirectory(path);
                 return path;
             }
@@ -315,6 +315,8 @@ namespace UnityEngine
 
         internal bool mDone;
 
+        internal int mFrame;
+
         internal Coroutine(IEnumerator routine)
         {
             mRoutine = routine;
@@ -333,6 +335,7 @@ namespace UnityEngine
 
         internal void Resume()
         {
+            mFrame = Time.frameCount;
             try
             {
                 mDone = !mRoutine.MoveNext();
@@ -391,7 +394,7 @@ namespace UnityEngine
                 }
                 foreach (Coroutine co in sCoroutines.ToArray())
                 {
-                    if (!co.mDone && !co.waiting)
+                    if (!co.mDone && co.mFrame != Time.frameCount && !co.waiting)
                     {
                         co.Resume();
                     }
