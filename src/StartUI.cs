@@ -252,7 +252,7 @@ public class StartUI : MonoBehaviour
         mAlartCancel.gameObject.SetActive(true);
         mAlartCancelLabel.text = InternalLang.Start_7;
 
-        UIEventListener.Get(mAlartOK.gameObject).onClick += (ob) =>
+        UIEventListener.Get(mAlartOK.gameObject).onClick = (ob) =>
         {
             mAlart.SetActive(false);
             if (ok != null)
@@ -260,7 +260,7 @@ public class StartUI : MonoBehaviour
                 ok(mAlartOK.gameObject);
             }
         };
-        UIEventListener.Get(mAlartCancel.gameObject).onClick += (ob) =>
+        UIEventListener.Get(mAlartCancel.gameObject).onClick = (ob) =>
         {
             mAlart.SetActive(false);
             if (cancel != null)
@@ -281,7 +281,7 @@ public class StartUI : MonoBehaviour
         mAlartOkLabel.text = InternalLang.Start_6;
         mAlartCancel.gameObject.SetActive(false);
 
-        UIEventListener.Get(mAlartOK.gameObject).onClick += (ob) =>
+        UIEventListener.Get(mAlartOK.gameObject).onClick = (ob) =>
         {
             mAlart.SetActive(false);
             if (ok != null)
