@@ -360,7 +360,7 @@ public static class LoadConfig
                         {
                             Application.Quit();
                         });
-                        break;
+                        yield break;
                     }
 
                     if (!LoadDll.Init())

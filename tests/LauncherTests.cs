@@ -97,6 +97,19 @@ public class LauncherTests
     }
 
     [Fact]
+    public void AFailedWriteOfTheDownloadedCodeShowsAlert105AndKeepsTheOldVersion()
+    {
+        using (Launcher launcher = new Launcher())
+        {
+            File.WriteAllText(launcher.LocalFolder + "/config.txt", "{\"client_version\":\"1.0.0\",\"version\":\"1.0.0\",\"release_dll\":\"true\"}");
+            File.CreateSymbolicLink(launcher.LocalFolder + "/UpdateScripts.dll", "/dev/full");
+            Assert.Contains(string.Format(InternalLang.Start_10, 105), launcher.Run("ok\n"));
+            Assert.Contains("\"version\":\"1.0.0\"", File.ReadAllText(launcher.LocalFolder + "/config.txt"));
+            Assert.DoesNotContain("资源版本", launcher.Log);
+        }
+    }
+
+    [Fact]
     public void AChangedClientVersionResetsTheLocalConfig()
     {
         using (Launcher launcher = new Launcher())
