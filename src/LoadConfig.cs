@@ -92,6 +92,7 @@ public static class LoadConfig
                 try
                 {
                     JsonData jd = JsonMapper.ToObject(www.www.text);
+                    reqSuccessed = jd.IsObject;
                     if (jd.IsObject)
                     {
                         serverConfig = new Config(jd);
