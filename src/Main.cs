@@ -12,7 +12,7 @@ public class Main : MonoBehaviour
         Debug.Log(string.Format("分辨率 : {0}x{1}", Screen.width, Screen.height));
         Debug.Log(string.Format("系统内存 : {0}", SystemInfo.systemMemorySize));
         Debug.Log(string.Format("显存 : {0}", SystemInfo.graphicsMemorySize));
-        Debug.Log(string.Format("帧率 : {0}", 25));
+        Debug.Log(string.Format("帧率 : {0}", Application.targetFrameRate));
 
         BuglyManager.initBugly();
         LoadFont.Init();
