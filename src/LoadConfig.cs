@@ -107,7 +107,7 @@ public static class LoadConfig
 
                 if (!reqSuccessed)
                 {
-                    Debug.LogError(string.Format("配置文件格式错误"));
+                    Debug.LogError("配置文件格式错误");
                     yield return new WaitForSeconds(1f);
                     continue;
                 }
@@ -115,14 +115,14 @@ public static class LoadConfig
                 // 检查version
                 if (string.IsNullOrEmpty(serverConfig.version))
                 {
-                    Debug.LogError(string.Format("配置文件version错误"));
+                    Debug.LogError("配置文件version错误");
                     yield return new WaitForSeconds(1f);
                     continue;
                 }
 
                 if (string.IsNullOrEmpty(serverConfig.Get<string>("latest_client_version", string.Empty)))
                 {
-                    Debug.LogError(string.Format("配置文件latest_client_version错误"));
+                    Debug.LogError("配置文件latest_client_version错误");
                     yield return new WaitForSeconds(1f);
                     continue;
                 }
@@ -154,7 +154,7 @@ public static class LoadConfig
                 // client URL
                 if (serverConfig.Get<string>("client_url") == null)
                 {
-                    Debug.LogError(string.Format("配置文件client_url错误"));
+                    Debug.LogError("配置文件client_url错误");
                     yield return new WaitForSeconds(1f);
                     continue;
                 }
@@ -244,7 +244,7 @@ public static class LoadConfig
             string dllPath = GamePath.LOCAL_ROOT_PATH + "/" + LoadDll.DLL_NAME + ".dll";
             if (LocalConfig.Get<string>("release_dll", "false") == "false" || !System.IO.File.Exists(dllPath))
             {
-                Debug.Log(string.Concat("释放内置代码:", LoadDll.DLL_NAME));
+                Debug.Log(string.Format("释放内置代码:{0}", LoadDll.DLL_NAME));
                 TextAsset ta = Resources.Load<TextAsset>(LoadDll.DLL_NAME);
                 if(ta == null)
                 {
