@@ -177,12 +177,12 @@ public static class LoadConfig
             string serverClientVer = serverConfig.Get<string>("latest_client_version", string.Empty);
             string serverLowestClientVer = serverConfig.Get<string>("lowest_client_version", string.Empty);
             Debug.Log(string.Format("服务器最新版本 {0}，最低版本 {1}, 客户端版本 {2}", serverClientVer, serverLowestClientVer, clientVer));
-            int r0 = Config.CompareVersion(clientVer, serverClientVer);
-            int r1 = string.IsNullOrEmpty(serverLowestClientVer) ? 1 : Config.CompareVersion(clientVer, serverLowestClientVer);
+            int latestCompare = Config.CompareVersion(clientVer, serverClientVer);
+            int lowestCompare = string.IsNullOrEmpty(serverLowestClientVer) ? 1 : Config.CompareVersion(clientVer, serverLowestClientVer);
             if (GlobalConfig.Get<string>("delay_update_client", "false") == "false")
             {
                 string clientUrl = serverConfig.Get<string>("client_url", string.Empty);
-                if (r1 < 0 || r0 > 0) // 更新客户端
+                if (lowestCompare < 0 || latestCompare > 0) // 更新客户端
                 {
                     if (string.IsNullOrEmpty(clientUrl))
                     {
@@ -207,7 +207,7 @@ public static class LoadConfig
                     }
                     break;
                 }
-                else if (r1 >= 0 && r0 < 0 && !string.IsNullOrEmpty(clientUrl))
+                else if (lowestCompare >= 0 && latestCompare < 0 && !string.IsNullOrEmpty(clientUrl))
                 {
                     bool wait = true;
                     StartUI.instance.ShowAlart(InternalLang.Start_12, (ob) =>
@@ -232,7 +232,7 @@ public static class LoadConfig
                 Debug.Log("延迟更新客户端");
             }
 
-            if (r0 != 0)
+            if (latestCompare != 0)
             {
                 serverConfig.Add("version", GlobalConfig.version);
                 Debug.Log("不是最新客户端版本，修改服务器资源版本为本地资源版本");
